@@ -1,0 +1,46 @@
+using Syrofen.Domain;
+using Syrofen.Domain.ModelingObjects;
+using Syrofen.Water.EnergyAggregation.Calculations.ResultsReader;
+
+
+namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
+{
+	/// <summary>
+	/// Class definition EAResultsDataBrokerBase.
+	/// </summary>
+    public class EAResultsDataBrokerBase : ResultRecordDataBrokerBase
+    {
+		#region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EAResultsDataBrokerBase"/> class.
+        /// </summary>
+        /// <param name="resultDataConnection">The result data connection.</param>
+        /// <param name="resultRecordTypeName">Name of the result record type.</param>
+        public EAResultsDataBrokerBase(IResultDataConnection resultDataConnection, string resultRecordTypeName)
+            : base(resultDataConnection, resultRecordTypeName)
+        {
+        }
+
+		#endregion
+
+        #region Properties
+
+		/// <summary>
+		/// Typed view of the connection this broker was built with. The cast throws
+		/// InvalidCastException if the broker was given any other IResultDataConnection kind, so
+		/// subclasses must only be created by EnergyAggregationResultDataConnection.
+		/// </summary>
+		public EnergyAggregationResultDataConnection EnergyAggregationResultDataConnection
+        {
+            get
+            {
+                // Evaluated on every access rather than cached, so it always reflects the base
+                // ResultDataConnection.
+                return((EnergyAggregationResultDataConnection)this.ResultDataConnection);
+            }
+        }
+
+        #endregion
+    }
+}
