@@ -11,25 +11,46 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
     /// </summary>
     public abstract class EAResultsDataBrokerBase : ResultRecordDataBrokerBase
     {
+		#region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EAResultsDataBrokerBase"/> class.
+        /// </summary>
+        /// <param name="resultDataConnection">The result data connection.</param>
+        /// <param name="resultRecordTypeName">Name of the result record type.</param>
         public EAResultsDataBrokerBase(IResultDataConnection resultDataConnection, string resultRecordTypeName)
             : base(resultDataConnection, resultRecordTypeName)
         {
         }
+
+		#endregion
+
+        #region Public methods
 
         public override Array GetValuesOverTime(int elementID, int scenarioID, string fieldTypeName)
         {
             throw new NotSupportedException();
         }
 
-        protected EnergyAggregationResultDataConnection  EnergyAggregationResultDataConnection
+        #endregion
+
+        #region Properties
+
+		/// <summary>
+		/// Typed view of the connection this broker was built with. The cast throws
+		/// InvalidCastException if the broker was given any other IResultDataConnection kind, so
+		/// subclasses must only be created by EnergyAggregationResultDataConnection.
+		/// </summary>
+		public EnergyAggregationResultDataConnection EnergyAggregationResultDataConnection
         {
             get
             {
-                // The cast fails if the connection passed to the constructor is not an
-                // EnergyAggregationResultDataConnection.
-                return ((EnergyAggregationResultDataConnection)(ResultDataConnection));
+                // Evaluated on every access rather than cached, so it always reflects the base
+                // ResultDataConnection.
+                return((EnergyAggregationResultDataConnection)this.ResultDataConnection);
             }
         }
 
+        #endregion
     }
 }

@@ -167,6 +167,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
         private void RunEnergyAggregationRun(INumericalEngineInput engineInput, IModelingElement energyAggregationRun)
         {
             EnergyAggregationEngineAdapter engine = new EnergyAggregationEngineAdapter(engineInput);
+            engine.CalculationProgress += EngineRunner_CalculationProgress;
             try
             {
                 // The engine writes to the same per-study file name that the result data
