@@ -24,12 +24,11 @@ namespace Syrofen.Water.EnergyAggregation.Tests
             EnergyAggregationResultsFileReader reader = new EnergyAggregationResultsFileReader(EnergyAggregationResultDataConnection.OutputFileName(engine.DomainDataSet, 12));
             Assert.True(reader.Open());
             HeaderSection header = reader.HeaderSection;
-            Assert.Equal("30 True 5 10 2", $"{header.GetBillingPeriodInDays()} {header.GetCalculateNPV()} {header.GetInterestRate()} {header.GetNumberOfYears()} {header.GetPowerMeterCount()}");
+            Assert.Equal("30 True 5 10 2", TestData.Figures(header.GetBillingPeriodInDays(), header.GetCalculateNPV(), header.GetInterestRate(), header.GetNumberOfYears(), header.GetPowerMeterCount()));
 
             // Scenario 1: the meters use 90 and 20 kWh in 0.125 days; the peak is 60 kW at the start.
             EnergyManagementScenarioDataSection scenario = reader.EnergyManagementScenarioDataSections[0];
-            Assert.Equal("1 0.75 110 880 26400 19800 60", TestData.Figures(scenario.ElementID, scenario.PercentOfBillingPeriod, scenario.CumulativeUsageInkWh, scenario.AverageUsagePerDayInKWh, scenario.BillingPeriodUsageInkWh, scenario.WeightedBillingPeriodUsageInkWh, scenario.PeakUsageInkW));
-            Assert.False(scenario.UseForPeak);
+            Assert.Equal("1 0.75 False 110 880 26400 19800 60", TestData.Figures(scenario.ElementID, scenario.PercentOfBillingPeriod, scenario.UseForPeak, scenario.CumulativeUsageInkWh, scenario.AverageUsagePerDayInKWh, scenario.BillingPeriodUsageInkWh, scenario.WeightedBillingPeriodUsageInkWh, scenario.PeakUsageInkW));
             Assert.Equal(new[] { 50, 51 }, scenario.ScenarioPowerMeterDataSections.Select(p => p.ElementID));
             Assert.Equal(90, reader.EnergyManagementScenarioDataSections[1].PeakUsageInkW, Precision);
 
@@ -37,8 +36,7 @@ namespace Syrofen.Water.EnergyAggregation.Tests
             ScenarioPowerMeterDataSection powerMeter = reader.EnergyManagementScenarioDataSections[1].ScenarioPowerMeterDataSections[1];
             Assert.Equal("51 30 240 7200 40 1", TestData.Figures(powerMeter.ElementID, powerMeter.CumulativeUsageInkWh, powerMeter.AverageUsePerDayInkWh, powerMeter.BillingPeriodUsageInkWh, powerMeter.PeakUsageInkW, powerMeter.NumberOfScenarioEnergyUseElements));
             ScenarioEnergyUseElementDataSection pump = Assert.Single(powerMeter.ScenarioEnergyUseElementDataSections);
-            Assert.Equal("PMP-3", pump.ElementLabel);
-            Assert.Equal("103 2 30 240 7200", TestData.Figures(pump.ElementID, pump.ScenarioEnergyUseElementType, pump.CumulativeUsageInkWh, pump.AverageUsagePerDayInKWh, pump.BillingPeriodUsageInkWh));
+            Assert.Equal("103 PMP-3 2 30 240 7200", TestData.Figures(pump.ElementID, pump.ElementLabel, pump.ScenarioEnergyUseElementType, pump.CumulativeUsageInkWh, pump.AverageUsagePerDayInKWh, pump.BillingPeriodUsageInkWh));
 
             // Energy cost = billing period use x weight x price; a peak charge only in the peak scenario.
             Assert.Equal(new[] { "1 50 1620 0", "1 51 720 0", "2 50 900 500", "2 51 360 200" },
@@ -49,7 +47,7 @@ namespace Syrofen.Water.EnergyAggregation.Tests
 
             // The tax is 8 % of (2520 + 500 + 1080 + 200) x 365.25 / 30.
             Assert.Equal(new[] { "Maintenance 0 1200 1200", "Tax 1 0.08 4188.2" },
-                reader.OtherCostDataSections.Select(o => o.OtherCostLabel + " " + TestData.Figures(o.CostType, o.Factor, o.Cost)));
+                reader.OtherCostDataSections.Select(o => TestData.Figures(o.OtherCostLabel, o.CostType, o.Factor, o.Cost)));
             Assert.Equal(HeaderSection.MAGIC_NUMBER, reader.FooterSection.GetMagicNumber());
         }
 

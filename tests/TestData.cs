@@ -88,11 +88,11 @@ namespace Syrofen.Water.EnergyAggregation.Tests
         }
 
         /// <summary>
-        /// The values rounded to six decimals, with a space between them.
+        /// The values with a space between them, numbers rounded to six decimals.
         /// </summary>
-        public static string Figures(params double[] values)
+        public static string Figures(params object[] values)
         {
-            return string.Join(" ", values.Select(v => Math.Round(v, 6).ToString(CultureInfo.InvariantCulture)));
+            return string.Join(" ", values.Select(v => v is double number ? Math.Round(number, 6).ToString(CultureInfo.InvariantCulture) : Convert.ToString(v, CultureInfo.InvariantCulture)));
         }
     }
 }
