@@ -177,9 +177,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
             }
             finally
             {
-                // This raises the overall calculation-finished event after each study as well as
-                // once at the end of RunImpl, so listeners may see it more than once per run.
-                OnCalculationFinished(EventArgs.Empty);
+                engine.CalculationProgress -= EngineRunner_CalculationProgress;
             }
         }
         #endregion

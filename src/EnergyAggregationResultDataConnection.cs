@@ -108,9 +108,10 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
             {
                 EnergyAggregationResultsFileReader outputReader = new EnergyAggregationResultsFileReader(fileName);
 
-                // The result of Open is ignored; the reader is registered even if it did not open.
+                // The reader is registered only if it opened.
                 bool success = outputReader.Open();
-                this.Readers[energyAggregationStudyID] = outputReader;
+                if (success)
+                    this.Readers[energyAggregationStudyID] = outputReader;
             }
         }
 

@@ -16,8 +16,11 @@ namespace Syrofen.Water.EnergyAggregation.Tests
             EnergyAggregationNumericalEngine engine = TestData.Engine(TestData.Load(TestData.Network + TestData.TypicalMonth));
             List<CalculationStepProgressEventArgs> progress = new List<CalculationStepProgressEventArgs>();
             engine.CalculationStepProgress += (sender, e) => progress.Add(e);
+            int finished = 0;
+            engine.CalculationFinished += (sender, e) => finished++;
             engine.Run(TestData.Studies(engine.DomainDataSet));
 
+            Assert.Equal(1, finished);
             Assert.Equal(new[] { 50, 100 }, progress.Select(p => p.Progress));
             Assert.Equal("Calculating energy aggregation...", progress[0].Message);
 
