@@ -32,16 +32,16 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                 // Field names are matched exactly and case-sensitively, so they must agree with
                 // the result record type definition.
                 if (fieldTypeName.Equals("EAScenarioPowerMeterElementResultsRecord_EnergyUseSimulated"))
-                    return (double)reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].CumulativeUsageInkWh;
+                    return reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].CumulativeUsageInkWh;
 
                 else if (fieldTypeName.Equals("EAScenarioPowerMeterElementResultsRecord_AverageEnergyUsePerDay"))
-                    return (double)reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].AverageUsePerDayInkWh;
+                    return reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].AverageUsePerDayInkWh;
 
                 else if (fieldTypeName.Equals("EAScenarioPowerMeterElementResultsRecord_EnergyUseTotalBillingPeriod"))
-                    return (double)reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].BillingPeriodUsageInkWh;
+                    return reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].BillingPeriodUsageInkWh;
 
                 else if (fieldTypeName.Equals("EAScenarioPowerMeterElementResultsRecord_PeakPower"))
-                    return (double)reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].PeakUsageInkW;
+                    return reader.EnergyManagementScenarioDataSections[scenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].PeakUsageInkW;
 
                 else if (fieldTypeName.Equals("EAScenarioPowerMeterResultsCollection"))
                     return GetEAScenarioPowerMeterResultsCollection(reader, scenarioIndex, powerMeterIndex);

@@ -100,11 +100,11 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 
                 DataRow row = table.NewRow();
 
-                row[powerMeterIdColumn] = (int)resultItem.ElementID;
-                row[energyUseSimulatedColumn] = (double)resultItem.CumulativeUsageInkWh;
-                row[averageEnergyUsePerDayColumn] = (double)resultItem.AverageUsePerDayInkWh;
-                row[energyUseTotalBillingPeriodColumn] = (double)resultItem.BillingPeriodUsageInkWh;
-                row[peakPowerColumn] = (double)resultItem.PeakUsageInkW;
+                row[powerMeterIdColumn] = resultItem.ElementID;
+                row[energyUseSimulatedColumn] = resultItem.CumulativeUsageInkWh;
+                row[averageEnergyUsePerDayColumn] = resultItem.AverageUsePerDayInkWh;
+                row[energyUseTotalBillingPeriodColumn] = resultItem.BillingPeriodUsageInkWh;
+                row[peakPowerColumn] = resultItem.PeakUsageInkW;
                 // The peak cost column is always 0 at this level, since peak cost is only worked
                 // out in the summary collection.
                 row[peakCostTotalBillingPeriodColumn] = (double)0;

@@ -154,18 +154,18 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 
                 DataRow row = table.NewRow();
 
-                row[scenarioIdColumn] = (int)resultItem.ElementID;
-                row[energyUseSimulatedColumn] = (double)resultItem.CumulativeUsageInkWh;
-                row[averageEnergyUsePerDayColumn] = (double)resultItem.AverageUsagePerDayInKWh;
-                row[energyUseTotalBillingPeriodColumn] = (double)resultItem.BillingPeriodUsageInkWh;
-                row[weightColumn] = (double)(resultItem.PercentOfBillingPeriod * 100);
-                row[energyUseTotalWeightedColumn] = (double)resultItem.WeightedBillingPeriodUsageInkWh;
-                row[useForPeakColumn] = (bool)resultItem.UseForPeak;
-                row[peakPowerColumn] = (double)(resultItem.UseForPeak ? resultItem.PeakUsageInkW : 0);
+                row[scenarioIdColumn] = resultItem.ElementID;
+                row[energyUseSimulatedColumn] = resultItem.CumulativeUsageInkWh;
+                row[averageEnergyUsePerDayColumn] = resultItem.AverageUsagePerDayInKWh;
+                row[energyUseTotalBillingPeriodColumn] = resultItem.BillingPeriodUsageInkWh;
+                row[weightColumn] = resultItem.PercentOfBillingPeriod * 100;
+                row[energyUseTotalWeightedColumn] = resultItem.WeightedBillingPeriodUsageInkWh;
+                row[useForPeakColumn] = resultItem.UseForPeak;
+                row[peakPowerColumn] = resultItem.UseForPeak ? resultItem.PeakUsageInkW : 0;
 
                 if (resultItem.UseForPeak)
                 {
-                    row[peakCostTotalBillingPeriodColumn] = (double)GetPeakCostForScenario(reader, (int)resultItem.ElementID);
+                    row[peakCostTotalBillingPeriodColumn] = GetPeakCostForScenario(reader, resultItem.ElementID);
                 }
                 else
                 {
@@ -226,7 +226,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                         // On a tie, the lowest scenario ID keeps the charge, so a tied charge is
                         // counted once and not in every tied scenario. For example, scenarios 2
                         // and 5 both at 40 means only 2 reports 40.
-                        if (scenarioID > (int)reader.ScenarioPowerMeterAssociationDataSections[i].ElementID)
+                        if (scenarioID > reader.ScenarioPowerMeterAssociationDataSections[i].ElementID)
                         {
                             powerMeterPeakDemandCharges[powerMeterID] = 0;
                         }

@@ -62,7 +62,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                 {
                     // The NPV period is fixed at one year of 365.25 days, the same factor that
                     // GetCostTotalPerAnnum uses.
-                    return (double)365.25;
+                    return 365.25;
                 }
                 else if (fieldTypeName.Equals("EASummaryResultsRecord_CostTotalPerAnnum"))
                 {
@@ -77,7 +77,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                     }
                     else
                     {
-                        return (double)double.NaN;
+                        return double.NaN;
                     }
                 }
                 else if (fieldTypeName.Equals("EASummaryResultsRecord_Years"))
@@ -88,7 +88,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                     }
                     else
                     {
-                        return (double)double.NaN;
+                        return double.NaN;
                     }
                 }
                 else if (fieldTypeName.Equals("EASummaryResultsRecord_NetPresentValue"))
@@ -100,12 +100,12 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                         // gives about 7.72 times the annual cost. A rate of 0 gives 0/0, which is
                         // NaN.
                         double i = reader.HeaderSection.GetInterestRate() * 0.01;
-                        double n = (double)reader.HeaderSection.GetNumberOfYears();
+                        double n = reader.HeaderSection.GetNumberOfYears();
                         return (Math.Pow(1.0 + i, n) - 1.0) / (i * Math.Pow(1 + i, n)) * GetCostTotalPerAnnum(reader);
                     }
                     else
                     {
-                        return (double)double.NaN;
+                        return double.NaN;
                     }
                 }
                 else if (fieldTypeName.Equals("OtherCostCollection"))
@@ -201,15 +201,15 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 
                 DataRow row = table.NewRow();
 
-                row[labelColumn] = (string)resultItem.OtherCostLabel;
+                row[labelColumn] = resultItem.OtherCostLabel;
 
-                int costType = (int)resultItem.CostType;
-                row[costTypeColumn] = (int)costType;
+                int costType = resultItem.CostType;
+                row[costTypeColumn] = costType;
                 // Cost type 1 stores its factor as a fraction and shows it as a percentage. Other
                 // types are shown as stored.
-                row[factorColumn] = (double)(costType == 1 ? resultItem.Factor * 100 : resultItem.Factor);
+                row[factorColumn] = costType == 1 ? resultItem.Factor * 100 : resultItem.Factor;
 
-                row[costColumn] = (double)resultItem.Cost;
+                row[costColumn] = resultItem.Cost;
 
                 table.Rows.Add(row);
             }

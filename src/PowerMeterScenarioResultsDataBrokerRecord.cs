@@ -54,21 +54,21 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                 }
                 if (fieldTypeName.Equals("PowerMeterScenarioResultsRecord_EnergyUseTotalSimulated"))
                 {
-                    return (double)outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].CumulativeUsageInkWh;
+                    return outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].CumulativeUsageInkWh;
                 }
                 if (fieldTypeName.Equals("PowerMeterScenarioResultsRecord_AverageEnergyUsePerDayTotal"))
                 {
-                    return (double)outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].AverageUsePerDayInkWh;
+                    return outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].AverageUsePerDayInkWh;
                 }
                 if (fieldTypeName.Equals("PowerMeterScenarioResultsRecord_EnergyUseTotalBillingPeriod"))
                 {
-                    return (double)outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].BillingPeriodUsageInkWh;
+                    return outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].BillingPeriodUsageInkWh;
                 }
                 if (fieldTypeName.Equals("PowerMeterScenarioResultsRecord_PeakPower"))
                 {
                     // Peak power is reported only for scenarios marked UseForPeak; all other
                     // scenarios report 0.
-                    return outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].UseForPeak ? (double)outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].PeakUsageInkW : 0.0;
+                    return outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].UseForPeak ? outputReader.EnergyManagementScenarioDataSections[energyManagementScenarioIndex].ScenarioPowerMeterDataSections[powerMeterIndex].PeakUsageInkW : 0.0;
                 }
                 if (fieldTypeName.Equals("PowerMeterScenarioResultsCollection"))
                 {
