@@ -77,28 +77,20 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                     }
                     catch (Syrofen.Calculations.Support.EngineFatalErrorException e)
                     {
-                        ArrayList engineMessages = new ArrayList();
-
                         for (int i = 0; i <= e.UserNotifications.GetUpperBound(0); i++)
                         {
-                            engineMessages.Add(e.UserNotifications[i]);
+                            fatalErrorMessages.Add(e.UserNotifications[i]);
                         }
-                        fatalErrorMessages.AddRange(engineMessages);
                         // A fatal error in one study only skips that study; the loop carries on
                         // with the next.
                         continue;
                     }
                     catch (EngineWarningsException e)
                     {
-                        ArrayList engineMessages = new ArrayList();
-
                         for (int i = 0; i <= e.UserNotifications.GetUpperBound(0); i++)
                         {
                             warningMessages.Add(e.UserNotifications[i]);
                         }
-                        // engineMessages is always empty here, since the notifications were
-                        // already added straight to warningMessages above, so this adds nothing.
-                        warningMessages.AddRange(engineMessages);
                         continue;
                     }
                     finally
