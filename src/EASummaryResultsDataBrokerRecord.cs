@@ -134,8 +134,8 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
             double energyCostTotalBillingPeriod = 0;
             for (int i = 0; i < reader.CrossScenarioPowerMeterSummaryDataSections.Count; i++)
             {
-                CrossScenarioPowerMeterSummaryDataSection otherCost = reader.CrossScenarioPowerMeterSummaryDataSections[i];
-                energyCostTotalBillingPeriod += otherCost.EnergyCostBillingPeriodTotal;
+                CrossScenarioPowerMeterSummaryDataSection powerMeterSummary = reader.CrossScenarioPowerMeterSummaryDataSections[i];
+                energyCostTotalBillingPeriod += powerMeterSummary.EnergyCostBillingPeriodTotal;
             }
             return energyCostTotalBillingPeriod;
         }
