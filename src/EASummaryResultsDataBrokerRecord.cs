@@ -3,6 +3,7 @@ using System.Data;
 using Syrofen.Domain;
 using Syrofen.Domain.ModelingObjects;
 using Syrofen.Water.EnergyAggregation.Calculations.ResultsReader;
+using Syrofen.Water.EnergyAggregation.Calculations.Support;
 
 namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 {
@@ -205,9 +206,9 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 
                 int costType = resultItem.CostType;
                 row[costTypeColumn] = costType;
-                // Cost type 1 stores its factor as a fraction and shows it as a percentage. Other
-                // types are shown as stored.
-                row[factorColumn] = costType == 1 ? resultItem.Factor * 100 : resultItem.Factor;
+                // The percent cost type stores its factor as a fraction and shows it as a
+                // percentage. Other types are shown as stored.
+                row[factorColumn] = costType == EnergyAggregationEngineAdapter.PERCENT_COST_TYPE ? resultItem.Factor * 100 : resultItem.Factor;
 
                 row[costColumn] = resultItem.Cost;
 

@@ -241,11 +241,11 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
 
         #endregion
 
-        #region Private constant members
+        #region Constant members
 
         const int POWER_METER_TYPE_ID = 205;
         const int PUMP_TYPE_ID = 69;
-        const int PERCENT_COST_TYPE = 1;
+        public const int PERCENT_COST_TYPE = 1;
 
         #endregion
     }
