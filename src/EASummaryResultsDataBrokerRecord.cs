@@ -3,7 +3,6 @@ using System.Data;
 using Syrofen.Domain;
 using Syrofen.Domain.ModelingObjects;
 using Syrofen.Water.EnergyAggregation.Calculations.ResultsReader;
-using Syrofen.Water.EnergyAggregation.Calculations.Support;
 
 namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
 {
@@ -208,7 +207,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Domain
                 row[costTypeColumn] = costType;
                 // The percent cost type stores its factor as a fraction and shows it as a
                 // percentage. Other types are shown as stored.
-                row[factorColumn] = costType == EnergyAggregationEngineAdapter.PERCENT_COST_TYPE ? resultItem.Factor * 100 : resultItem.Factor;
+                row[factorColumn] = costType == OtherCostDataSection.PERCENT_COST_TYPE ? resultItem.Factor * 100 : resultItem.Factor;
 
                 row[costColumn] = resultItem.Cost;
 

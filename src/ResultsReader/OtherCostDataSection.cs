@@ -34,5 +34,10 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.ResultsReader
             writer.Write(Factor);
             writer.Write(Cost);
         }
+
+        /// <summary>
+        /// The cost type whose factor is a fraction of the yearly energy and peak costs.
+        /// </summary>
+        public const int PERCENT_COST_TYPE = 1;
     }
 }

@@ -186,8 +186,8 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
                 {
                     OtherCostLabel = (string)otherCostRow["Label"],
                     CostType = costType,
-                    Factor = costType == PERCENT_COST_TYPE ? factor / 100 : factor,
-                    Cost = costType == PERCENT_COST_TYPE ? factor / 100 * yearlyPowerMeterCosts : factor
+                    Factor = costType == OtherCostDataSection.PERCENT_COST_TYPE ? factor / 100 : factor,
+                    Cost = costType == OtherCostDataSection.PERCENT_COST_TYPE ? factor / 100 * yearlyPowerMeterCosts : factor
                 });
             }
 
@@ -241,11 +241,10 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
 
         #endregion
 
-        #region Constant members
+        #region Private constant members
 
         const int POWER_METER_TYPE_ID = 205;
         const int PUMP_TYPE_ID = 69;
-        public const int PERCENT_COST_TYPE = 1;
 
         #endregion
     }
